@@ -93,7 +93,7 @@ namespace Updater
             // zipファイルを解凍して展開
             thread.form.UpdateStatus(String.Format("バージョン{0}のファイルを解凍中...", versionInfo.Version));
             Ionic.Zip.ZipEntry deferred = null;
-            using (Ionic.Zip.ZipFile zip = Ionic.Zip.ZipFile.Read(filePath, Encoding.GetEncoding("shift_jis")))
+            using (Ionic.Zip.ZipFile zip = Ionic.Zip.ZipFile.Read(filePath, new Ionic.Zip.ReadOptions { Encoding = Encoding.GetEncoding("shift_jis") }))
             {
                 foreach (Ionic.Zip.ZipEntry e in zip)
                 {
