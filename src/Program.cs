@@ -42,7 +42,7 @@ namespace Updater
 
             try
             {
-                ProcessStartInfo psi = new ProcessStartInfo(Path.GetFileName(exePath), "--updated");
+                ProcessStartInfo psi = new ProcessStartInfo(exePath, "--updated");
                 psi.WorkingDirectory = Path.GetDirectoryName(exePath);
                 System.Diagnostics.Process.Start(psi);
             }
