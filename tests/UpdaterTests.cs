@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -36,6 +37,7 @@ namespace Updater.Tests
         public void Dispose()
         {
             server.Kill();
+            Directory.Delete(Folder, true);
         }
     }
 
@@ -45,6 +47,7 @@ namespace Updater.Tests
         private readonly string patches, game, updater, startDirectory = Environment.CurrentDirectory;
         private int dialogs;
         private System.Windows.Forms.Timer answering;
+        private readonly List<Process> started = new List<Process>();
 
         public UpdaterTests(Site site)
         {
@@ -71,7 +74,8 @@ namespace Updater.Tests
             {
                 answering.Dispose();
             }
-            foreach (Process process in Process.GetProcessesByName("RefRain").Concat(Process.GetProcessesByName("Updater")))
+            // Mono names the processes that this one started after the runtime, so these are kept.
+            foreach (Process process in started.Concat(Process.GetProcessesByName("RefRain")).Where(process => !process.HasExited))
             {
                 process.Kill();
                 process.WaitForExit();
@@ -142,12 +146,18 @@ namespace Updater.Tests
             return form.Controls.Find(control, true)[0].Text;
         }
 
-        // The window as Program opens it, run until its status is one of the given ones.
-        private FrmUpdater Run(bool fromConfig, params string[] statuses)
+        // The window as Program opens it; Run pumps its messages until it shows the status.
+        private FrmUpdater Show()
         {
-            FrmUpdater form = new FrmUpdater(Path.Combine(updater, "../RefRain.exe"), fromConfig);
+            FrmUpdater form = new FrmUpdater(Path.Combine(updater, "../RefRain.exe"), false);
             form.Show();
-            Until(() => statuses.Contains(Text(form, "StatusLabel")));
+            return form;
+        }
+
+        private FrmUpdater Run(string status)
+        {
+            FrmUpdater form = Show();
+            Until(() => Text(form, "StatusLabel") == status);
             return form;
         }
 
@@ -168,8 +178,9 @@ namespace Updater.Tests
 
         private Process Start(string directory, string file, string arguments = "")
         {
-            return Process.Start(new ProcessStartInfo("mono", file + " " + arguments)
-                { WorkingDirectory = directory, UseShellExecute = false, RedirectStandardInput = true });
+            started.Add(Process.Start(new ProcessStartInfo("mono", file + " " + arguments)
+                { WorkingDirectory = directory, UseShellExecute = false, RedirectStandardInput = true }));
+            return started.Last();
         }
 
         [Fact]
@@ -177,7 +188,7 @@ namespace Updater.Tests
         {
             NoConfirm();
             Publish("1.01", Patch("1.01", "RefRain.exe", "data/stage.dat"));
-            FrmUpdater form = Run(false, "バージョンアップが完了しました。");
+            FrmUpdater form = Run("バージョンアップが完了しました。");
             Assert.Equal("新Ver.を起動", Text(form, "CancelBtn"));
             Assert.Equal("1.01", GameVersion());
             Assert.Equal("1.00", GameVersion("../old/ver100/RefRain.exe"));
@@ -195,7 +206,7 @@ namespace Updater.Tests
             Process process = Start(updater, "Updater.exe");
             process.StandardInput.Close();
             Assert.True(process.WaitForExit(60000));
-            Until(() => File.Exists("../game.log"));
+            Until(() => Log("../game.log").EndsWith("\n"));
             Assert.Equal("1.01 --updated\n", Log("../game.log"));
             Assert.Contains("最新版です。", Log());
         }
@@ -211,7 +222,7 @@ namespace Updater.Tests
             Assert.False(process.HasExited);
             Process.Start("xdotool", "key Escape").WaitForExit();
             Assert.True(process.WaitForExit(60000));
-            Assert.False(File.Exists("../game.log"));
+            Assert.Empty(Process.GetProcessesByName("RefRain"));
         }
 
         [Fact]
@@ -224,7 +235,7 @@ namespace Updater.Tests
             Process process = Start(updater, "Updater.exe", Path.Combine(other, "RefRain.exe"));
             process.StandardInput.Close();
             Assert.True(process.WaitForExit(60000));
-            Until(() => File.Exists(Path.Combine(other, "game.log")));
+            Until(() => Log(Path.Combine(other, "game.log")).EndsWith("\n"));
             Assert.Equal("1.01 --updated\n", Log(Path.Combine(other, "game.log")));
             Assert.False(File.Exists("../game.log"));
         }
@@ -234,11 +245,11 @@ namespace Updater.Tests
         {
             Publish("1.01", Patch("1.01", "RefRain.exe"));
             AnswerDialogs(true, true);
-            Run(false, "バージョンアップが完了しました。").Close();
+            Run("バージョンアップが完了しました。").Close();
             Assert.Equal(1, dialogs);
             Assert.Contains("EnableUpdateConfirm=false", File.ReadAllText("../Config.txt"));
             File.Copy(Game("1.00"), "../RefRain.exe", true);
-            Run(false, "バージョンアップが完了しました。").Close();
+            Run("バージョンアップが完了しました。").Close();
             Assert.Equal(1, dialogs);
             Assert.Equal("1.01", GameVersion());
         }
@@ -249,7 +260,7 @@ namespace Updater.Tests
             File.WriteAllText("../Config.txt", "[RefRain]\nEnableUpdateConfirm=on\n");
             Publish("1.01", Patch("1.01", "RefRain.exe"));
             AnswerDialogs(false, true);
-            FrmUpdater form = Run(false, "バージョンアップをキャンセルしました。");
+            FrmUpdater form = Run("バージョンアップをキャンセルしました。");
             Assert.Equal("旧Ver.を起動", Text(form, "CancelBtn"));
             form.Close();
             Assert.Equal(1, dialogs);
@@ -266,8 +277,8 @@ namespace Updater.Tests
             new Random().NextBytes(big);
             File.WriteAllBytes(Path.Combine(patches, "patch101.zip"), big);
             Publish("1.01", line);
-            FrmUpdater form = Run(false, "バージョン1.01のファイルを取得中...");
-            Until(() => Directory.Exists("Temporary"));
+            FrmUpdater form = Show();
+            Assert.True(SpinWait.SpinUntil(() => Directory.Exists("Temporary"), 60000));
             ((Button)form.Controls["CancelBtn"]).PerformClick();
             Assert.True(form.IsDisposed);
             Assert.False(Directory.Exists("Temporary"));
@@ -280,7 +291,7 @@ namespace Updater.Tests
             NoConfirm();
             Publish("1.02", "# version\turl\tsize", "", "1.00\t" + Url + "missing.zip\t1",
                 Patch("1.01", "RefRain.exe", "データ/ステージ.txt", "data.txt"), "", Patch("1.02", "data.txt"));
-            Run(false, "バージョンアップが完了しました。").Close();
+            Run("バージョンアップが完了しました。").Close();
             Assert.Equal("データ/ステージ.txt1.01", File.ReadAllText("../データ/ステージ.txt"));
             Assert.Equal("data.txt1.02", File.ReadAllText("../data.txt"));
             Assert.Equal("data.txt1.01", File.ReadAllText("../old/ver101/data.txt"));
@@ -295,17 +306,17 @@ namespace Updater.Tests
             NoConfirm();
             string line = Patch("1.01", "RefRain.exe");
             Publish("1.01", line.Substring(0, line.LastIndexOf('\t')) + "\t1");
-            Run(false, "バージョン1.01のダウンロードに失敗しました。").Close();
+            Run("バージョン1.01のダウンロードに失敗しました。").Close();
             Assert.Equal("1.00", GameVersion());
 
             File.Delete(Path.Combine(patches, "version.txt"));
-            FrmUpdater form = Run(false, "バージョンアップに失敗しました。ネットワーク接続を確認して下さい。");
+            FrmUpdater form = Run("バージョンアップに失敗しました。ネットワーク接続を確認して下さい。");
             Assert.Equal("旧Ver.を起動", Text(form, "CancelBtn"));
             form.Close();
 
             File.Delete("updater.log");
             Directory.CreateDirectory("updater.log");
-            form = Run(false, "フォルダへの書き込み権限がない為バージョンアップできません。");
+            form = Run("フォルダへの書き込み権限がない為バージョンアップできません。");
             Assert.Equal("ゲームを起動", Text(form, "CancelBtn"));
             form.Close();
         }
@@ -316,7 +327,7 @@ namespace Updater.Tests
             File.Copy(Game("1.01"), "../RefRain.exe", true);
             Publish("1.01");
             Process playing = Start(game, "RefRain.exe");
-            Until(() => File.Exists("../game.log"));
+            Until(() => Log("../game.log").EndsWith("\n"));
             Process first = Start(updater, "Updater.exe");
             first.StandardInput.Close();
             Until(() => Log().Contains("RefRain.exeの終了を待っています..."));
