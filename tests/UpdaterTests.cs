@@ -146,7 +146,7 @@ namespace Updater.Tests
             return form.Controls.Find(control, true)[0].Text;
         }
 
-        // The window as Program opens it; Run pumps its messages until it shows the status.
+        // The window as Program opens it; Run pumps its messages until it shows the status (and button).
         private FrmUpdater Show()
         {
             FrmUpdater form = new FrmUpdater(Path.Combine(updater, "../RefRain.exe"), false);
@@ -154,10 +154,10 @@ namespace Updater.Tests
             return form;
         }
 
-        private FrmUpdater Run(string status)
+        private FrmUpdater Run(string status, string button = null)
         {
             FrmUpdater form = Show();
-            Until(() => Text(form, "StatusLabel") == status);
+            Until(() => Text(form, "StatusLabel") == status && (button == null || Text(form, "CancelBtn") == button));
             return form;
         }
 
@@ -188,8 +188,7 @@ namespace Updater.Tests
         {
             NoConfirm();
             Publish("1.01", Patch("1.01", "RefRain.exe", "data/stage.dat"));
-            FrmUpdater form = Run("バージョンアップが完了しました。");
-            Assert.Equal("新Ver.を起動", Text(form, "CancelBtn"));
+            FrmUpdater form = Run("バージョンアップが完了しました。", "新Ver.を起動");
             Assert.Equal("1.01", GameVersion());
             Assert.Equal("1.00", GameVersion("../old/ver100/RefRain.exe"));
             Assert.Equal("data/stage.dat1.01", File.ReadAllText("../data/stage.dat"));
@@ -260,9 +259,7 @@ namespace Updater.Tests
             File.WriteAllText("../Config.txt", "[RefRain]\nEnableUpdateConfirm=on\n");
             Publish("1.01", Patch("1.01", "RefRain.exe"));
             AnswerDialogs(false, true);
-            FrmUpdater form = Run("バージョンアップをキャンセルしました。");
-            Assert.Equal("旧Ver.を起動", Text(form, "CancelBtn"));
-            form.Close();
+            Run("バージョンアップをキャンセルしました。", "旧Ver.を起動").Close();
             Assert.Equal(1, dialogs);
             Assert.Equal("1.00", GameVersion());
             Assert.DoesNotContain("false", File.ReadAllText("../Config.txt"));
@@ -310,15 +307,11 @@ namespace Updater.Tests
             Assert.Equal("1.00", GameVersion());
 
             File.Delete(Path.Combine(patches, "version.txt"));
-            FrmUpdater form = Run("バージョンアップに失敗しました。ネットワーク接続を確認して下さい。");
-            Assert.Equal("旧Ver.を起動", Text(form, "CancelBtn"));
-            form.Close();
+            Run("バージョンアップに失敗しました。ネットワーク接続を確認して下さい。", "旧Ver.を起動").Close();
 
             File.Delete("updater.log");
             Directory.CreateDirectory("updater.log");
-            form = Run("フォルダへの書き込み権限がない為バージョンアップできません。");
-            Assert.Equal("ゲームを起動", Text(form, "CancelBtn"));
-            form.Close();
+            Run("フォルダへの書き込み権限がない為バージョンアップできません。", "ゲームを起動").Close();
         }
 
         [Fact]
