@@ -92,7 +92,15 @@ namespace Updater
         public bool ShowConfirmDialog(string version)
         {
             showConfirmDialogDelegate = new ShowConfirmDialogDelegate(ShowConfirmDialogFromSameThread);
-            return (bool)this.Invoke(showConfirmDialogDelegate, version);
+            IAsyncResult result = this.BeginInvoke(showConfirmDialogDelegate, version);
+            while (!result.AsyncWaitHandle.WaitOne(100))
+            {
+                if (IsClosing)
+                {
+                    return false;
+                }
+            }
+            return (bool)this.EndInvoke(result);
         }
 
         public bool ShowConfirmDialogFromSameThread(string version)

@@ -116,6 +116,10 @@ namespace Updater
         {
             thread.form.UpdateStatus(
                 String.Format("バージョン{0}のファイルを解凍中...\n{1}", versionInfo.Version, entry.FileName));
+            if (!System.IO.Path.GetFullPath(System.IO.Path.Combine("../", entry.FileName)).StartsWith(System.IO.Path.GetFullPath("../")))
+            {
+                throw new IOException(String.Format("{0} is outside the game folder", entry.FileName));
+            }
             // 古いバージョンのファイルを退避
             if (System.IO.File.Exists(System.IO.Path.Combine("../", entry.FileName)))
             {

@@ -91,7 +91,7 @@ namespace Updater
                 }
                 form.UpdateStatus("新しいバージョンが存在するか確認しています...");
                 remoteResources.GetLatestVersion();
-                if (localResources.GetLatestVersion().CompareTo(remoteResources.GetLatestVersion()) >= 0)
+                if (new Version(localResources.GetLatestVersion()).CompareTo(new Version(remoteResources.GetLatestVersion())) >= 0)
                 {
                     form.UpdateStatus("最新版です。");
                     form.UpdateButtonText(fromConfig ? "閉じる" : "ゲームを起動");
@@ -108,7 +108,7 @@ namespace Updater
                 List<VersionInfo> versions = remoteResources.GetVersions();
                 string localVersion = localResources.GetLatestVersion();
                 versions.RemoveAll(delegate(VersionInfo s) {
-                    return (localVersion.CompareTo(s.Version) >= 0);
+                    return (new Version(localVersion).CompareTo(new Version(s.Version)) >= 0);
                 });
                 string version = localResources.GetLatestVersion();
                 foreach (VersionInfo vi in versions)

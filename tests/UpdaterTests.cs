@@ -280,6 +280,17 @@ namespace Updater.Tests
             Assert.True(form.IsDisposed);
             Assert.False(Directory.Exists("Temporary"));
             Assert.Equal("1.00", GameVersion());
+
+            // Cancelled while the update is about to ask to confirm the version, before the window shows it.
+            File.Delete("../Config.txt");
+            File.Delete("updater.log");
+            form = Show();
+            Assert.True(SpinWait.SpinUntil(() => Log().Contains("バージョン一覧を取得中..."), 60000));
+            using (new System.Threading.Timer(state => Environment.FailFast("the window hangs in closing"), null, 60000, Timeout.Infinite))
+            {
+                form.Close();
+            }
+            Assert.True(form.IsDisposed);
         }
 
         [Fact]
@@ -295,6 +306,12 @@ namespace Updater.Tests
             Assert.Equal("1.00", GameVersion("../old/ver100/RefRain.exe"));
             string log = Log();
             Assert.True(log.IndexOf("\nRefRain.exe") > log.IndexOf("\ndata.txt"));
+
+            // Versions compare by their numbers: 1.10 is newer than 1.9.
+            File.Copy(Game("1.9"), "../RefRain.exe", true);
+            Publish("1.10", "1.9\t" + Url + "missing.zip\t1", Patch("1.10", "data.txt"));
+            Run("バージョンアップが完了しました。").Close();
+            Assert.Equal("data.txt1.10", File.ReadAllText("../data.txt"));
         }
 
         [Fact]
