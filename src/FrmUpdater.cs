@@ -107,6 +107,7 @@ namespace Updater
         {
             FrmDialog frm = new FrmDialog(version);
             DialogResult rst = frm.ShowDialog(this);
+            frm.Dispose();
             return rst == DialogResult.Yes;
         }
 

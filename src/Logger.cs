@@ -21,7 +21,7 @@ namespace Updater
             try
             {
                 StreamWriter sw = new StreamWriter("updater.log", true, Encoding.UTF8);
-                sw.WriteLine(String.Format("{0:yyyy/MM/dd hh:mm:ss} [{1, -5}] {2}", DateTime.Now, level, message));
+                sw.WriteLine(String.Format("{0:yyyy/MM/dd HH:mm:ss} [{1, -5}] {2}", DateTime.Now, level, message));
                 sw.Close();
             }
             catch (Exception e)

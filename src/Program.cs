@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Windows.Forms;
 using System.Reflection;
 using System.IO;
+using System.Linq;
 using System.Runtime.InteropServices;
 
 namespace Updater
@@ -59,7 +60,7 @@ namespace Updater
 
             if (System.Diagnostics.Process.GetProcessesByName(myProcessName).Length > 1)
             {
-                SetForegroundWindow(System.Diagnostics.Process.GetProcessesByName(myProcessName)[0].MainWindowHandle);
+                SetForegroundWindow(System.Diagnostics.Process.GetProcessesByName(myProcessName).First(p => p.Id != System.Diagnostics.Process.GetCurrentProcess().Id).MainWindowHandle);
 
                 return true;
             }

@@ -126,6 +126,7 @@ namespace Updater
                     }
                     if (this.IsStop)
                     {
+                        form.UpdateButtonText(fromConfig ? "閉じる" : "旧Ver.を起動");
                         return;
                     }
 
@@ -136,6 +137,7 @@ namespace Updater
 
                 if (this.IsStop)
                 {
+                    form.UpdateButtonText(fromConfig ? "閉じる" : "旧Ver.を起動");
                     return;
                 }
 
