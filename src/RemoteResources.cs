@@ -55,7 +55,6 @@ namespace Updater
                 Directory.Delete("Temporary", true);
             }
             Directory.CreateDirectory("Temporary");
-            WebClient webClient = new WebClient();
             String filePath = String.Format(@"Temporary/patch{0}.zip", plainNextVersion);
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(versionInfo.Url);
             HttpWebResponse response = (HttpWebResponse)request.GetResponse();
