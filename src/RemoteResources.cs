@@ -64,8 +64,8 @@ namespace Updater
             int downloaded = 0;
             FileStream destination = new FileStream(filePath, FileMode.Create);
             byte[] buffer = new byte[4096];
-            int readInstance;
-            while ((readInstance = source.Read(buffer, 0, 4096)) > 0)
+            int bytesRead;
+            while ((bytesRead = source.Read(buffer, 0, buffer.Length)) > 0)
             {
                 if (thread.IsStop)
                 {
@@ -75,8 +75,8 @@ namespace Updater
                     Directory.Delete("Temporary", true);
                     return;
                 }
-                destination.Write(buffer, 0, readInstance);
-                downloaded += readInstance;
+                destination.Write(buffer, 0, bytesRead);
+                downloaded += bytesRead;
                 thread.form.UpdateProgress((int)((double)downloaded * 100 / contentLength));
             }
             destination.Close();
