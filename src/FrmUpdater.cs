@@ -15,7 +15,7 @@ namespace Updater
         private delegate bool ShowConfirmDialogDelegate(string version);
         private ShowConfirmDialogDelegate showConfirmDialogDelegate;
 
-        private delegate void UpdateButtonTextDelegate(string version);
+        private delegate void UpdateButtonTextDelegate(string text);
         private UpdateButtonTextDelegate updateButtonTextDelegate;
 
         private object syncObject = new object();
