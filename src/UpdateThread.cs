@@ -61,7 +61,7 @@ namespace Updater
                     Thread.Sleep(100);
                 } while (processes.Length > 0);
 
-                // update.log への書き込みによって書き込み権限の確認を行う
+                // updater.log への書き込みによって書き込み権限の確認を行う
                 StreamWriter sw = null;
                 try
                 {
